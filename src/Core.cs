@@ -147,7 +147,7 @@ namespace Bmark
         private void OkButton_Click(object sender, RoutedEventArgs e)
         {
             // Only accepting records the state. Exit or closing the window leaves it unset.
-            App.PluginHost.SetState("Registered", true);
+            App.PluginHost.SetState("LicenseAgreed", true);
             this.Close();
         }
 

@@ -199,7 +199,10 @@ namespace Bmark
 
 
 			// Check License Required
-			CheckLicense();
+			if (CheckLicense() == false)
+			{
+				return;
+			}
 
 			// Batch
 			if (App.CommandLineArgs.Length > 0)
