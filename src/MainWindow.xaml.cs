@@ -226,16 +226,16 @@ namespace Bmark
 				// Attempt to Deserialize
 				try
 				{
-					// The file is opened and closed by hand, so a deserialization failure skips
-					// file.Close() and leaves the handle open until finalization; g then stays
-					// null and nothing is queued.
-					FileStream file = System.IO.File.OpenRead(App.CommandLineArgs[0]);
-					XmlSerializer s = new XmlSerializer(typeof(ObservableCollection<Call>));
-					// DTD processing is prohibited and no resolver is set, so the batch file
-					// cannot pull in external entities or documents while it is read.
-					XmlReaderSettings settings = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-					g = (ObservableCollection<Call>)s.Deserialize(XmlReader.Create(file, settings));
-					file.Close();
+					// The file is closed even when deserialization fails; g then stays null and
+					// nothing is queued.
+					using (FileStream file = System.IO.File.OpenRead(App.CommandLineArgs[0]))
+					{
+						XmlSerializer s = new XmlSerializer(typeof(ObservableCollection<Call>));
+						// DTD processing is prohibited and no resolver is set, so the batch file
+						// cannot pull in external entities or documents while it is read.
+						XmlReaderSettings settings = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+						g = (ObservableCollection<Call>)s.Deserialize(XmlReader.Create(file, settings));
+					}
 				}
 				catch (Exception E)
 				{
@@ -837,6 +837,7 @@ namespace Bmark
 			button.Tag = info;
 
 			button.Click += new RoutedEventHandler(Button_Click);
+			((INotifyPropertyChanged)info).PropertyChanged -= new PropertyChangedEventHandler(CommandInfo_PropertyChanged);
 			((INotifyPropertyChanged)info).PropertyChanged += new PropertyChangedEventHandler(CommandInfo_PropertyChanged);
 			return button;
 		}
@@ -927,6 +928,8 @@ namespace Bmark
 			}
 
 			PopulateSubMenu(item, info);
+			// One handler serves every item of a command, so a rebuild must not add another.
+			((INotifyPropertyChanged)info).PropertyChanged -= new PropertyChangedEventHandler(CommandInfo_PropertyChanged);
 			((INotifyPropertyChanged)info).PropertyChanged += new PropertyChangedEventHandler(CommandInfo_PropertyChanged);
 			return item;
 		}
