@@ -53,7 +53,7 @@ namespace Bmark
 
     public sealed partial class Activate : Window
     {
-        private string user;
+        private string result;
 
         public Activate()
         {
@@ -64,12 +64,12 @@ namespace Bmark
 
         public string GetResult()
         {
-            return this.user;
+            return this.result;
         }
 
         private void SetResult(string value)
         {
-            this.user = value;
+            this.result = value;
         }
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)

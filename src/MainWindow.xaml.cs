@@ -113,7 +113,7 @@ namespace Bmark
 			this.Loaded += new RoutedEventHandler(BmarkMainWindowControl_Loaded);
 
 			// Register Keyboard Shortcut
-			KeyDown += new KeyEventHandler(BmarkMainWindowControl_Loaded);
+			KeyDown += new KeyEventHandler(BmarkMainWindowControl_KeyDown);
 
 		}
 
@@ -126,10 +126,10 @@ namespace Bmark
 		#region Events
 
 		/// <summary>
-		/// Overload for KeyDown: Ctrl+F1 opens Options and a bare F1 opens the user's guide; the
+		/// Handles KeyDown: Ctrl+F1 opens Options and a bare F1 opens the user's guide; the
 		/// Ctrl test comes first because both cases share the F1 key.
 		/// </summary>
-		private void BmarkMainWindowControl_Loaded(object sender, KeyEventArgs e)
+		private void BmarkMainWindowControl_KeyDown(object sender, KeyEventArgs e)
 		{
 			if ((e.Key == Key.F1) && ((e.KeyboardDevice.Modifiers & ModifierKeys.Control) == ModifierKeys.Control))
 			{
@@ -177,8 +177,8 @@ namespace Bmark
 			ToolbarCommands.CollectionChanged += new NotifyCollectionChangedEventHandler(ToolbarCommands_Changed);
 
 			// ToolBar and StatusBar Visible
-			((INotifyPropertyChanged)AppCommands.ViewMenu.Find(CommandID.ToolBar)).PropertyChanged += new PropertyChangedEventHandler(MainWindow_PropertyChanged);
-			((INotifyPropertyChanged)AppCommands.ViewMenu.Find(CommandID.StatusBar)).PropertyChanged += new PropertyChangedEventHandler(ToolbarStatusVisibleMenuCommand_PropertyChanged);
+			((INotifyPropertyChanged)AppCommands.ViewMenu.Find(CommandID.ToolBar)).PropertyChanged += new PropertyChangedEventHandler(ToolBarVisibleMenuCommand_PropertyChanged);
+			((INotifyPropertyChanged)AppCommands.ViewMenu.Find(CommandID.StatusBar)).PropertyChanged += new PropertyChangedEventHandler(StatusBarVisibleMenuCommand_PropertyChanged);
 			// Setting Checked raises PropertyChanged on the view commands, which already have the
 			// visibility handlers attached, so the saved toolbar and status bar state is applied
 			// and written back straight away.
@@ -399,12 +399,12 @@ namespace Bmark
 
 			// Show Activation Form
 			Activate oActivateForm = new Activate();
-			oActivateForm.Closed += new EventHandler(AvtivateForm_Closed);
+			oActivateForm.Closed += new EventHandler(ActivateForm_Closed);
 			oActivateForm.ShowDialog();
 
 		}
 
-		private void AvtivateForm_Closed(Object sender, EventArgs e)
+		private void ActivateForm_Closed(Object sender, EventArgs e)
 		{
 			String oKey = ((Activate)sender).GetResult();
 			if (oKey == null)
@@ -451,15 +451,15 @@ namespace Bmark
 			// Prompt
 			mApplication.Notify("This utility will repair problems installing Backup Monarch!" + Environment.NewLine + Environment.NewLine + "Before continuing, please make sure that all virus scanners are closed as some virus scanning programs will define the custom action as bad and block the installation process!" + Environment.NewLine + Environment.NewLine + "Press OK to continue and select the Backup Monarch installation directory!");
 
-			System.Windows.Forms.FolderBrowserDialog oChooseURLs = new System.Windows.Forms.FolderBrowserDialog();
-			oChooseURLs.Description = "Select the directory that is to contain the installation files.";
-			oChooseURLs.RootFolder = Environment.SpecialFolder.Desktop;
-			oChooseURLs.ShowNewFolderButton = true;
+			System.Windows.Forms.FolderBrowserDialog oChooseFolder = new System.Windows.Forms.FolderBrowserDialog();
+			oChooseFolder.Description = "Select the directory that is to contain the installation files.";
+			oChooseFolder.RootFolder = Environment.SpecialFolder.Desktop;
+			oChooseFolder.ShowNewFolderButton = true;
 			System.Windows.Forms.DialogResult oResult;
-			oResult = oChooseURLs.ShowDialog();
+			oResult = oChooseFolder.ShowDialog();
 			if (oResult == System.Windows.Forms.DialogResult.OK)
 			{
-				Extra(oChooseURLs.SelectedPath);
+				CopyInstallationFiles(oChooseFolder.SelectedPath);
 			}
 
 		}
@@ -511,20 +511,20 @@ namespace Bmark
 		/// Writes and deletes a probe file first, so a folder that cannot be written to is rejected
 		/// before the long copy starts.
 		/// </summary>
-		private void Extra(String URL)
+		private void CopyInstallationFiles(String pFolder)
 		{
 
 			// Is Directory Writeable?
-			App.PluginHost.WriteLog("User selected directory: " + URL);
+			App.PluginHost.WriteLog("User selected directory: " + pFolder);
 			try
 			{
-				File.WriteAllText(URL + @"\bmarkinstaller~.tmp", @"bmark installation files");
-				File.Delete(URL + @"\bmarkinstaller~.tmp");
+				File.WriteAllText(pFolder + @"\bmarkinstaller~.tmp", @"bmark installation files");
+				File.Delete(pFolder + @"\bmarkinstaller~.tmp");
 			}
 			catch (Exception E)
 			{
-				App.PluginHost.WriteLog("Exception: " + URL + " - " + E.ToString());
-				App.PluginHost.Notify("An error occured while accessing \"" + URL + "\".\n\nPlease select another directory to save the installation files.");
+				App.PluginHost.WriteLog("Exception: " + pFolder + " - " + E.ToString());
+				App.PluginHost.Notify("An error occured while accessing \"" + pFolder + "\".\n\nPlease select another directory to save the installation files.");
 				return;
 			}
 
@@ -534,10 +534,10 @@ namespace Bmark
 				// The whole folder holding the running executable is copied, with the shell's
 				// progress and overwrite dialogs; cancelling in a dialog throws and ends up in the
 				// catch below.
-				Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), URL, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs, UICancelOption.ThrowException);
+				Microsoft.VisualBasic.FileIO.FileSystem.CopyDirectory(Path.GetDirectoryName(Process.GetCurrentProcess().MainModule.FileName), pFolder, Microsoft.VisualBasic.FileIO.UIOption.AllDialogs, UICancelOption.ThrowException);
 				if (App.PluginHost.NotifyAsk("The Backup Monarch installation files have been successfully downloaded.\n\nPlease run setup.exe from the downloaded directory.\n\nLaunch Backup Monarch installation files?"))
 				{
-					ProcessLaunch.Web(URL);
+					ProcessLaunch.Web(pFolder);
 				}
 				return;
 			}
@@ -624,7 +624,7 @@ namespace Bmark
 			remove { Closing -= value; }
 		}
 
-		private void MainWindow_PropertyChanged(Object sender, PropertyChangedEventArgs e)
+		private void ToolBarVisibleMenuCommand_PropertyChanged(Object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName.Equals("Checked"))
 			{
@@ -632,7 +632,7 @@ namespace Bmark
 			}
 		}
 
-		private void ToolbarStatusVisibleMenuCommand_PropertyChanged(Object sender, PropertyChangedEventArgs e)
+		private void StatusBarVisibleMenuCommand_PropertyChanged(Object sender, PropertyChangedEventArgs e)
 		{
 			if (e.PropertyName.Equals("Checked"))
 			{
@@ -723,9 +723,9 @@ namespace Bmark
 		private void PopulateToolbar()
 		{
 			toolBar.Items.Clear();
-			foreach (IBmarkCommand xcommand in mMainToolbarCommands)
+			foreach (IBmarkCommand command in mMainToolbarCommands)
 			{
-				toolBar.Items.Add(createButton(xcommand));
+				toolBar.Items.Add(createButton(command));
 			}
 			// An empty label is always appended after the command buttons.
 			toolBar.Items.Add(new Label());
