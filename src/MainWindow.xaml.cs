@@ -207,18 +207,17 @@ namespace Bmark
 			// Batch
 			if (App.CommandLineArgs.Length > 0)
 			{
-				ObservableCollection<Call> g = null;
+				ObservableCollection<Call> oCalls = null;
 				// The setup and install switches are matched exactly and case-sensitively in both
 				// dash and slash forms; any other first argument is treated as a path to a batch
 				// file.
 				if ((App.CommandLineArgs[0].Equals("-setup") == true) || (App.CommandLineArgs[0].Equals("/setup") == true) || (App.CommandLineArgs[0].Equals("-install") == true) || (App.CommandLineArgs[0].Equals("/install") == true))
 				{
-					IBmarkApplication mApp = GetApplication();
 					Call call = new Call();
 					call.Command = CommandID.GetStarted;
 					// Setup mode starts the get-started flow through a batch call and then closes
 					// this window without checking for updates or trial status.
-					mApp.InvokeBatchCall(call);
+					GetApplication().InvokeBatchCall(call);
 					Close();
 					return;
 				}
@@ -226,7 +225,7 @@ namespace Bmark
 				// Attempt to Deserialize
 				try
 				{
-					// The file is closed even when deserialization fails; g then stays null and
+					// The file is closed even when deserialization fails; oCalls then stays null and
 					// nothing is queued.
 					using (FileStream file = System.IO.File.OpenRead(App.CommandLineArgs[0]))
 					{
@@ -234,7 +233,7 @@ namespace Bmark
 						// DTD processing is prohibited and no resolver is set, so the batch file
 						// cannot pull in external entities or documents while it is read.
 						XmlReaderSettings settings = new XmlReaderSettings() { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-						g = (ObservableCollection<Call>)s.Deserialize(XmlReader.Create(file, settings));
+						oCalls = (ObservableCollection<Call>)s.Deserialize(XmlReader.Create(file, settings));
 					}
 				}
 				catch (Exception E)
@@ -244,14 +243,13 @@ namespace Bmark
 				}
 
 				// Queue
-				if (g != null)
+				if (oCalls != null)
 				{
-					ObservableCollection<Call> g1 = g;
 					// Calls run in ascending order of their Delta property, not in file order; for
 					// Deltas 3, 1, 2 the calls run as 1, 2, 3.
-					foreach (Call g2 in SortUtils.SortedArray(g1, new SortUtils.PropertyComparer<Call>("Delta")))
+					foreach (Call oCall in SortUtils.SortedArray(oCalls, new SortUtils.PropertyComparer<Call>("Delta")))
 					{
-						GetApplication().InvokeBatchCall(g2);
+						GetApplication().InvokeBatchCall(oCall);
 					}
 				}
 			}
@@ -455,9 +453,7 @@ namespace Bmark
 			oChooseFolder.Description = "Select the directory that is to contain the installation files.";
 			oChooseFolder.RootFolder = Environment.SpecialFolder.Desktop;
 			oChooseFolder.ShowNewFolderButton = true;
-			System.Windows.Forms.DialogResult oResult;
-			oResult = oChooseFolder.ShowDialog();
-			if (oResult == System.Windows.Forms.DialogResult.OK)
+			if (oChooseFolder.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
 				CopyInstallationFiles(oChooseFolder.SelectedPath);
 			}
@@ -712,11 +708,9 @@ namespace Bmark
 		private void PopulateMenu()
 		{
 			mainMenu.Items.Clear();
-			object oMenuitem;
 			foreach (IBmarkCommand command in mMainMenuCommands)
 			{
-				oMenuitem = createMenuItem(command, true);
-				mainMenu.Items.Add(oMenuitem);
+				mainMenu.Items.Add(createMenuItem(command, true));
 			}
 		}
 
@@ -888,7 +882,7 @@ namespace Bmark
 					return new Separator() { SnapsToDevicePixels = true, Margin = new Thickness(0), Padding = new Thickness(0) };
 				}
 				return new Separator();
-			};
+			}
 
 			MenuItem item = new MenuItem();
 
@@ -1039,8 +1033,7 @@ namespace Bmark
 					if (menuButton.Tag == info)
 					{
 						((INotifyPropertyChanged)info).PropertyChanged -= new PropertyChangedEventHandler(CommandInfo_PropertyChanged);
-						object buttonMenu = createButton(info);
-						toolBar.Items[i] = buttonMenu;
+						toolBar.Items[i] = createButton(info);
 					}
 				}
 			}

@@ -10,7 +10,7 @@ namespace Bmark
 	{
 		public Options()
 		{
-			base.Icon = (ImageSource)App.IconFrame;
+			base.Icon = App.IconFrame;
 
 			InitializeComponent();
 
@@ -63,10 +63,9 @@ namespace Bmark
 		private void Options_Loaded(object sender, RoutedEventArgs e)
 		{
 			this.DriveComboBox.Items.Clear();
-			DriveInfo[] drive = DriveInfo.GetDrives();
 			// Reverses the minus-99 mapping, so 0 gives 'c' and 1 gives 'd'.
 			Char DefaultHardDrive = (Char)(App.PluginHost.Data.Settings.DefaultHardDrive + 99);
-			foreach (DriveInfo driveTemp in drive)
+			foreach (DriveInfo driveTemp in DriveInfo.GetDrives())
 			{
 				// Drives A and B are left out of the list.
 				if (driveTemp.Name.ToLower()[0] >= 'c')
