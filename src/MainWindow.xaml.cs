@@ -1032,7 +1032,6 @@ namespace Bmark
 					ButtonBase menuButton = (ButtonBase)toolBarItem;
 					if (menuButton.Tag == info)
 					{
-						((INotifyPropertyChanged)info).PropertyChanged -= new PropertyChangedEventHandler(CommandInfo_PropertyChanged);
 						toolBar.Items[i] = createButton(info);
 					}
 				}
